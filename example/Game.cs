@@ -71,10 +71,11 @@ public static class Game
     public static void Command(string line)
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        Transform board = Board();
         int index;
-        if (words.Length == 2 && words[0] == "click" && int.TryParse(words[1], out index) && index >= 0 && index < Board().childCount)
+        if (words.Length == 2 && words[0] == "click" && int.TryParse(words[1], out index) && index >= 0 && index < board.childCount)
         {
-            Engine.Click(Board().GetChild(index).GetChild(2).gameObject);
+            Engine.Click(board.GetChild(index).GetChild(2).gameObject);
         }
         if (words.Length != 1) return;
         switch (words[0])

@@ -92,7 +92,7 @@ namespace UnityEngine
 
         /// <summary>
         /// The pointer: reaches a Button or Toggle only when it is active in the hierarchy and no
-        /// CanvasGroup above it blocks raycasts off.
+        /// CanvasGroup above it has blocksRaycasts off.
         /// </summary>
         public static void Click(GameObject target)
         {
