@@ -157,7 +157,11 @@ public class Mine : MonoBehaviour
         }
 
         // Touch is enabled only after the auto-reveal, so the player cannot click during the deal.
-        coPlayTime = StartCoroutine(playTextTime());
+        // An auto-reveal that wins the round leaves the clock stopped.
+        if (!_bGameOver)
+        {
+            coPlayTime = StartCoroutine(playTextTime());
+        }
 
         setTouchable(true);
     }
@@ -343,6 +347,11 @@ public class Mine : MonoBehaviour
     {
         _iMineIdx = idx;
         _bGameOver = true;
+        // The round is over, so its clock stops.
+        if (coPlayTime != null)
+        {
+            StopCoroutine(coPlayTime);
+        }
         for (int i = 0; i < _iMineCount; i++)
         {
             _tGrid[_tMine[i]].showBtn(false);

@@ -96,6 +96,9 @@ public class GameTests
         Assert.Equal(Color.red, Part(hit, 1).GetComponent<Image>().color);
         Assert.True(mine.getBGameOver());
         Assert.All(cells.Where(c => c.getMine()), c => Assert.False(c.getBBtnShow()));
+        string time = Label(1);
+        Engine.Step(5);
+        Assert.Equal(time, Label(1));
 
         int covered = cells.FindIndex(c => c.getBBtnShow());
         Click(covered);
@@ -134,6 +137,23 @@ public class GameTests
         }
         Assert.True(mine.getBGameOver());
         Assert.All(cells, c => Assert.False(c.getBBtnShow()));
+        string time = Label(1);
+        Engine.Step(3602);
+        Assert.Equal(time, Label(1));
+        Assert.True(mine.getBGameOver());
+
+        // About one easy deal in fifty is won by its own auto-reveal.
+        Game.Command("easy");
+        int round = 0;
+        do
+        {
+            Game.Command("start");
+            Engine.Step(1);
+        }
+        while (!mine.getBGameOver() && ++round < 1000);
+        Assert.True(mine.getBGameOver());
+        Engine.Step(2);
+        Assert.Equal("00:00", Label(1));
     }
 
     [Fact]
