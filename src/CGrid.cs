@@ -13,7 +13,7 @@ public class CGrid : MonoBehaviour
     /// <summary>
     /// Owning board; set by init before any click can reach this cell.
     /// </summary>
-    Mine _delt;
+    Mine _board;
 
     int _idx;
     int _iNum;
@@ -58,16 +58,16 @@ public class CGrid : MonoBehaviour
     public void onClick()
     {
         adMgr.PlaySound("check");
-        if (_delt.getBGameOver()) return;
+        if (_board.getBGameOver()) return;
 
         bool bFlag = imgFlag.gameObject.activeSelf;
         // In reveal mode a flagged cell ignores clicks; in flag mode it toggles the flag.
-        if(_delt.getMode()==0&&bFlag)
+        if(_board.getMode()==0&&bFlag)
         {
             return;
         }
 
-        if (_delt.getMode() == 0)
+        if (_board.getMode() == 0)
         {
             // The mine image's active state is the mine marker, so hitting a mine is read from the
             // view.
@@ -75,15 +75,15 @@ public class CGrid : MonoBehaviour
             {
                 imgMine.GetComponent<Image>().color = Color.red;
                 adMgr.PlaySound("bomb");
-                _delt.showMines(_idx);
+                _board.showMines(_idx);
             }
             else
             {
                 // Clears the visited list so the flood fill starts fresh for this click.
-                _delt.setTSearch();
-                _delt.showGrids(_idx);
+                _board.setTSearch();
+                _board.showGrids(_idx);
 
-                _delt.showWin();
+                _board.showWin();
             }
         }
         else
@@ -95,10 +95,10 @@ public class CGrid : MonoBehaviour
     /// <summary>
     /// Must run before any other call, since it looks up the child transforms by fixed position.
     /// </summary>
-    public void init(int idx,Mine delt)
+    public void init(int idx,Mine board)
     {
         _idx = idx;
-        _delt = delt;
+        _board = board;
 
         _iNum = 0;
 
