@@ -80,7 +80,7 @@ public class CGrid : MonoBehaviour
             else
             {
                 // Clears the visited list so the flood fill starts fresh for this click.
-                _board.setTSearch();
+                _board.clearTSearch();
                 _board.showGrids(_idx);
 
                 _board.showWin();

@@ -57,8 +57,8 @@ public class Mine : MonoBehaviour
         adMgr = AudioMgr.getInstance();
         textTime = transform.Find("goTop").GetChild(1).GetChild(0).GetComponent<Text>();
 
-        initTGrid1();
-        initTGrid2();
+        initTGridNormal();
+        initTGridDiff();
         reset();
     }
 
@@ -97,7 +97,7 @@ public class Mine : MonoBehaviour
         // Delayed one second so the first deal happens after every Start has run.
         Invoke("onClickStart", 1);
     }
-    void initTGrid1()
+    void initTGridNormal()
     {
         Transform goMain = transform.Find("goMain");
         Transform goItem = goMain.GetChild(0);
@@ -116,7 +116,7 @@ public class Mine : MonoBehaviour
         }
 
     }
-    void initTGrid2()
+    void initTGridDiff()
     {
         Transform goMain = transform.Find("goMainDiff");
         Transform goItem = goMain.GetChild(0);
@@ -358,7 +358,7 @@ public class Mine : MonoBehaviour
         }
     }
 
-    public void setTSearch()
+    public void clearTSearch()
     {
         _tSearch.RemoveRange(0, _tSearch.Count);
     }
