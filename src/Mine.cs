@@ -6,7 +6,7 @@ using UnityEngine.UI;
 public class Mine : MonoBehaviour
 {
     int _iLine;
-    int _iRow;
+    int _iColumn;
     int _iTotal;
     int _iMineCount;
     int _iTime;
@@ -219,7 +219,7 @@ public class Mine : MonoBehaviour
         {
             // Easy gives 5 mines and normal 10, both on 9 by 9.
             _iMineCount = _iDiff * 5;
-            _iRow = 9;
+            _iColumn = 9;
             _iLine = 9;
             _tGrid = _tGridNormal;
 
@@ -229,14 +229,14 @@ public class Mine : MonoBehaviour
         else
         {
             _iMineCount = 20;
-            _iRow = 12;
+            _iColumn = 12;
             _iLine = 12;
             _tGrid = _tGridDiff;
 
             _tGridDiff[0].transform.parent.gameObject.SetActive(true);
             _tGridNormal[0].transform.parent.gameObject.SetActive(false);
         }
-        _iTotal = _iRow * _iLine;
+        _iTotal = _iColumn * _iLine;
         showMineCount();
     }
 
@@ -316,21 +316,21 @@ public class Mine : MonoBehaviour
             int num = _tMine[indexMine];
 
             // Index to row and column: on a 9 wide board, cell 20 is row 2, column 2.
-            float fLine = Mathf.Floor(num / _iRow);
-            int iRow = num % _iRow;
+            float fLine = Mathf.Floor(num / _iColumn);
+            int iColumn = num % _iColumn;
 
             for (int i = 0; i < 3; i++)
             {
                 for (int j = 0; j < 3; j++)
                 {
-                    int ii = iRow - 1 + j;
-                    float fff = fLine - 1 + i;
+                    int iNearColumn = iColumn - 1 + j;
+                    float fNearLine = fLine - 1 + i;
                     // Bounds check on column and row keeps neighbours from wrapping to the next
                     // row's edge.
-                    if (ii > -1 && ii < _iRow && fff > -1 && fff < _iLine)
+                    if (iNearColumn > -1 && iNearColumn < _iColumn && fNearLine > -1 && fNearLine < _iLine)
                     {
                         // Same as num + (i-1)*width + (j-1); for cell 20 and i=0, j=0 this is 10.
-                        int index = num + (j - 1) + (i * _iRow - _iRow);
+                        int index = num + (j - 1) + (i * _iColumn - _iColumn);
                         CGrid grid = _tGrid[index];
                         // Mines keep -1 rather than counting their mine neighbours.
                         if (!grid.getMine())
@@ -377,19 +377,19 @@ public class Mine : MonoBehaviour
             if (num == 0)
             {
                 int idx = idxNum;
-                float fLine = Mathf.Floor(idx / _iRow);
-                int iRow = idx % _iRow;
+                float fLine = Mathf.Floor(idx / _iColumn);
+                int iColumn = idx % _iColumn;
 
 
                 for (int i = 0; i < 3; i++)
                 {
                     for (int j = 0; j < 3; j++)
                     {
-                        int ii = iRow - 1 + j;
-                        float fff = fLine - 1 + i;
-                        if (ii > -1 && ii < _iRow && fff > -1 && fff < _iLine)
+                        int iNearColumn = iColumn - 1 + j;
+                        float fNearLine = fLine - 1 + i;
+                        if (iNearColumn > -1 && iNearColumn < _iColumn && fNearLine > -1 && fNearLine < _iLine)
                         {
-                            int index = idx + (j - 1) + (i * _iRow - _iRow);
+                            int index = idx + (j - 1) + (i * _iColumn - _iColumn);
                             // The _tSearch check stops the recursion from revisiting a cell within
                             // one fill.
                             if (_tGrid[index].getBBtnShow() && !_tSearch.Contains(index))
