@@ -171,7 +171,7 @@ public class Mine : MonoBehaviour
         adMgr.PlaySound("click");
         _iMode = 1 - _iMode;
 
-        bool bShow = _iMode == 0 ? false : true;
+        bool bShow = _iMode != 0;
         showFlagTips(bShow);
     }
     public int getMode()
@@ -376,9 +376,8 @@ public class Mine : MonoBehaviour
 
             if (num == 0)
             {
-                int idx = idxNum;
-                float fLine = Mathf.Floor(idx / _iColumn);
-                int iColumn = idx % _iColumn;
+                float fLine = Mathf.Floor(idxNum / _iColumn);
+                int iColumn = idxNum % _iColumn;
 
 
                 for (int i = 0; i < 3; i++)
@@ -389,7 +388,7 @@ public class Mine : MonoBehaviour
                         float fNearLine = fLine - 1 + i;
                         if (iNearColumn > -1 && iNearColumn < _iColumn && fNearLine > -1 && fNearLine < _iLine)
                         {
-                            int index = idx + (j - 1) + (i * _iColumn - _iColumn);
+                            int index = idxNum + (j - 1) + (i * _iColumn - _iColumn);
                             // The _tSearch check stops the recursion from revisiting a cell within
                             // one fill.
                             if (_tGrid[index].getBBtnShow() && !_tSearch.Contains(index))
